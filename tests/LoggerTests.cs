@@ -59,6 +59,7 @@ namespace Torritix.Services.PHome.Tests
 			Assert.Equal(Level.Info, Threshold(typeof(RollingFileAppender)));
 			Assert.Equal(Level.Warn, Threshold(typeof(EventLogAppender)));
 
+			// A second instance through the private constructor runs Initialize again.
 			Logger.ReadFromRegistry = false;
 			try
 			{
