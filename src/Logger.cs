@@ -18,7 +18,7 @@ namespace Torritix.Services.PHome.Log
 	// Singleton
 	public class Logger
 	{
-		private static Logger _logManager;
+		private static Logger _instance;
 
 		private Settings _settings;
 
@@ -49,16 +49,16 @@ namespace Torritix.Services.PHome.Log
 			Monitor.Enter(typeof(Logger));
 			try
 			{
-				if (_logManager == null)
+				if (_instance == null)
 				{
-					_logManager = new Logger();
+					_instance = new Logger();
 				}
 			}
 			finally
 			{
 				Monitor.Exit(typeof(Logger));
 			}
-			return _logManager;
+			return _instance;
 		}
 		#endregion
 
