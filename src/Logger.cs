@@ -75,8 +75,8 @@ namespace Torritix.Services.PHome.Log
 			{
 				_settings = Settings.GetInstance();
 
-				LogFileLevel = _settings.LogFileLevel.ToString();
-				WindowsEventLogLevel = _settings.WindowsEventLogLevel.ToString();
+				LogFileLevel = _settings.LogFileLevel;
+				WindowsEventLogLevel = _settings.WindowsEventLogLevel;
 			}
 			else
 			{
