@@ -14,11 +14,11 @@ namespace Torritix.Services.PHome.Log
 		/// Write the object to the writer
 		/// </summary>
 		/// <param name="writer"><see cref="TextWriter"/> that will be 
-		/// receiving the settings&acute;s data</param>
+		/// receiving the settings' data</param>
 		/// <param name="state">unused</param>
-		/// <remarksp>
+		/// <remarks>
 		/// uses the <see cref="Settings.LogDir"/> property.
-		/// </remarksp>
+		/// </remarks>
 		override protected void Convert(TextWriter writer, object state)
 		{
 			// The folder is read from Settings each time the pattern is converted, so it reflects
